@@ -1,6 +1,8 @@
 using BribeVik.Framework.Core.Logging;
 using Castle.Core.Logging;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using ILoggerFactory = Castle.Core.Logging.ILoggerFactory;
 
 namespace BribeVik.Framework.Core.Tests;
 
@@ -11,15 +13,17 @@ public class LoggingBridgeTests
 
     public LoggingBridgeTests()
     {
-        _factory = new EMicrosoftLoggerFactoryAdapter(LoggerFactory.Create(b => b.AddProvider(_sink).SetMinimumLevel(LogLevel.Information)));
+        _factory = new EMicrosoftLoggerFactoryAdapter(Microsoft.Extensions.Logging.LoggerFactory.Create(b => b.AddProvider(_sink).SetMinimumLevel(LogLevel.Information)));
     }
 
     [Fact]
-    public void CastleLoggerWritesThroughMicrosoftLogging()
+    public async Task CastleLoggerFromTheAppWritesThroughMicrosoftLogging()
     {
-        _factory.Create("App").CreateChildLogger("Db").Warn("连接 {0} 失败 {Name}");
+        await using var app = await TestApp.StartAsync(logs: _sink);
 
-        Assert.Equal(("App.Db", LogLevel.Warning, "连接 {0} 失败 {Name}"), Assert.Single(_sink.Entries));
+        app.Services.GetRequiredService<ILoggerFactory>().Create("App").CreateChildLogger("Db").Warn("连接 {0} 失败 {Name}");
+
+        Assert.Contains(("App.Db", LogLevel.Warning, "连接 {0} 失败 {Name}"), _sink.Entries);
     }
 
     [Theory]
