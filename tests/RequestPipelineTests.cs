@@ -77,11 +77,12 @@ public class RequestPipelineTests
 
         await app.PostAsync("api/Sample/Fail", "{\"kind\":\"biz\"}");
         await app.PostAsync("api/Sample/Fail", "{\"kind\":\"other\",\"password\":\"p@ss\"}", "Bearer " + TestApp.Token());
-        await app.PostAsync("api/Sample/Fail", "{\"kind\":\"other\"}");
         for (var i = 0; i < 100 && smtp.ReceivedEmailCount == 0; i++)
         {
             await Task.Delay(50);
         }
+        // the same exception again within 5 s is not mailed
+        await app.PostAsync("api/Sample/Fail", "{\"kind\":\"other\"}");
         await Task.Delay(500);
 
         var mail = MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Assert.Single(smtp.ReceivedEmail).Data)));
