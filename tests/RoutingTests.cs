@@ -31,6 +31,12 @@ public class RoutingTests
         Assert.DoesNotContain("/pub/", api);
         Assert.Contains("\"Framework_CheckHealthResponseType\"", api);
         Assert.Contains("\"Tests_CheckHealthResponseType\"", api);
+        // same short name within one assembly, and clashing generic arguments and definitions
+        Assert.Contains("\"BribeVik_Framework_Core_Tests_BribeVik_Framework_Core_Tests_ClashResponseType_Detail\"", api);
+        Assert.Contains("\"BribeVik_Framework_Core_Tests_BribeVik_Framework_Core_Tests_TaskServices_Detail\"", api);
+        Assert.Contains("\"Framework_CheckHealthResponseTypeCoreLib_Tuple\"", api);
+        Assert.Contains("\"Tests_CheckHealthResponseTypeCoreLib_Tuple\"", api);
+        Assert.Contains("\"Tests_CheckHealthResponseTypeTests_Tuple\"", api);
         Assert.Contains("\"/pub/Order/Hello\"", await app.GetAsync("swagger/pub/swagger.json"));
         Assert.Contains("\"/task/Cleanup/Run\"", await app.GetAsync("swagger/task/swagger.json"));
     }

@@ -50,9 +50,9 @@ namespace BribeVik.Framework.Core.Tests
             return new ObjectResult(new EBaseResponseType().BizResult(request.Succeed)) { StatusCode = request.Status };
         }
 
-        /// <summary>Uses a type whose short name clashes with the framework's.</summary>
+        /// <summary>Uses types whose short names clash: with the framework's, within this assembly, and as generic arguments.</summary>
         [HttpPost]
-        public CheckHealthResponseType Clash() => new();
+        public ClashResponseType Clash() => new();
     }
 
     public class SampleRequestType : EBaseRequestType, IValidatableObject
@@ -88,6 +88,25 @@ namespace BribeVik.Framework.Core.Tests
     {
     }
 
+    public class ClashResponseType
+    {
+        public CheckHealthResponseType Own { get; set; }
+        public Tuple<CheckHealthResponseType> OwnTuple { get; set; }
+        public System.Tuple<CheckHealthResponseType> SystemTuple { get; set; }
+        public System.Tuple<Application.Contracts.Health.CheckHealthResponseType> FrameworkTuple { get; set; }
+        public Detail Inner { get; set; }
+        public TaskServices.Detail Outer { get; set; }
+
+        public class Detail
+        {
+        }
+
+        public class Tuple<T>
+        {
+            public T Item1 { get; set; }
+        }
+    }
+
     /// <summary>Pub service: pub/Order/{action}, every parameter from the body.</summary>
     public class OrderPubService : IPubService
     {
@@ -117,5 +136,9 @@ namespace BribeVik.Framework.Core.Tests.TaskServices
     {
         [HttpPost]
         public string Run() => "done";
+    }
+
+    public class Detail
+    {
     }
 }

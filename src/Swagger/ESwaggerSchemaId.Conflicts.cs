@@ -13,7 +13,8 @@ internal static partial class ESwaggerSchemaId
     /// <summary>
     /// 为短名产生冲突的每个类型生成唯一的schema ID，
     /// 如『{程序集短名}_{类型短名}』（例如"AppService_BlogDto"）；
-    /// 若程序集短名也相同，则使用以下划线连接的完整程序集名作为前缀。
+    /// 若程序集短名也相同，则使用以下划线连接的完整程序集名作为前缀；
+    /// 同一程序集中的同名类型再在前缀后接上类型的完整名称（含命名空间与外层类型）。
     /// </summary>
     private static IReadOnlyDictionary<string, string> BuildConflictingIds()
     {
@@ -52,6 +53,7 @@ internal static partial class ESwaggerSchemaId
             // Example: Sample.AppService and Other.AppService both shorten to AppService, so the
             // ids become Sample_AppService_BlogDto and Other_AppService_BlogDto.
             var duplicateAssemblyShortName = assemblyShortNames.Count != assemblyShortNames.Distinct(StringComparer.Ordinal).Count();
+            var assemblyNames = group.Select(t => t.Assembly.GetName().Name).ToList();
             foreach (var type in group)
             {
                 // When short names repeat, every type in the group uses its full assembly name,
@@ -60,7 +62,10 @@ internal static partial class ESwaggerSchemaId
                     ? (type.Assembly.GetName().Name ?? "Unknown").Replace('.', '_')
                     : AssemblyShortName(type.Assembly);
                 // Keyed by Identity so that Resolve finds the entry with the same key.
-                result[Identity(type)] = assemblyPrefix + "_" + name;
+                // Types of one assembly differ only by namespace or declaring type, so those are added.
+                result[Identity(type)] = assemblyNames.Count(n => n == type.Assembly.GetName().Name) > 1
+                    ? (assemblyPrefix + "_" + (type.FullName ?? name)).Replace('.', '_').Replace('+', '_')
+                    : assemblyPrefix + "_" + name;
             }
         }
 
@@ -126,10 +131,11 @@ internal static partial class ESwaggerSchemaId
     {
         if (type.IsConstructedGenericType)
         {
-            // Argument names come before the base name without its arity: List<BlogDto> gives
+            // Argument ids come before the base id without its arity: List<BlogDto> gives
             // BlogDtoList, and Dictionary<string, List<int>> gives StringInt32ListDictionary.
-            var arguments = string.Concat(type.GetGenericArguments().Select(ShortName));
-            var baseName = type.Name.Split('`', StringSplitOptions.None)[0];
+            // Clashing arguments and definitions keep their prefixed ids.
+            var arguments = string.Concat(type.GetGenericArguments().Select(Resolve));
+            var baseName = Resolve(type.GetGenericTypeDefinition()).Split('`', StringSplitOptions.None)[0];
             return arguments + baseName;
         }
 

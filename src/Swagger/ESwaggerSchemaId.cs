@@ -16,7 +16,7 @@ internal static partial class ESwaggerSchemaId
     /// <summary>
     /// 解析类型在OpenAPI文档（Components.Schemas）中注册的键。<br/>
     /// 常规类型键为与 SwaggerGen 默认规则一致的短名；<br/>
-    /// 仅当两个（或更多）不同程序集导出同名类型时，才会被替换为"{程序集名短名}_{类型名}"形式的键，以避免运行时抛出：<br/>
+    /// 仅当两个（或更多）类型同名时，才会被替换为"{程序集名短名}_{类型名}"等带前缀形式的键，以避免运行时抛出：<br/>
     /// "Conflicting schemaIds: Duplicate schemaIds detected for types ..."
     /// </summary>
     /// <param name="type">要映射的schema类型</param>
