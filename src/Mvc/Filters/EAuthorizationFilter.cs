@@ -24,16 +24,16 @@ public class EAuthorizationFilter : IActionFilter
         //全局允许匿名时，仅对标注了 EAuthorizeAttribute 特性的控制器或操作进行验证。
         //否则除标注了 EAllowAnonymousAttribute 特性的控制器或操作外，均进行验证。
 
-        var controllerAttrs = context.Controller.GetType();
-        var actionAttrs = context.ActionDescriptor.GetMethodInfo();
+        var controllerType = context.Controller.GetType();
+        var actionMethod = context.ActionDescriptor.GetMethodInfo();
 
         // Global switch: when on, only marked controllers or actions are validated.
         if (EAppSetting.Authorization.AllowAnonymous)
         {
             // Controller attributes include inherited ones, so a base class marked EAuthorize
             // makes every derived controller require a token.
-            var requireControllerAuthorize = controllerAttrs.GetCustomAttributes(true).OfType<EAuthorizeAttribute>();
-            var requireActionAuthorize = actionAttrs.GetCustomAttributes<EAuthorizeAttribute>();
+            var requireControllerAuthorize = controllerType.GetCustomAttributes(true).OfType<EAuthorizeAttribute>();
+            var requireActionAuthorize = actionMethod.GetCustomAttributes<EAuthorizeAttribute>();
 
             if (requireControllerAuthorize.Any() || requireActionAuthorize.Any())
             {
@@ -43,8 +43,8 @@ public class EAuthorizationFilter : IActionFilter
         }
         else
         {
-            var requireControllerAllowAnonymous = controllerAttrs.GetCustomAttributes(true).OfType<EAllowAnonymousAttribute>();
-            var requireActionAllowAnonymous = actionAttrs.GetCustomAttributes<EAllowAnonymousAttribute>();
+            var requireControllerAllowAnonymous = controllerType.GetCustomAttributes(true).OfType<EAllowAnonymousAttribute>();
+            var requireActionAllowAnonymous = actionMethod.GetCustomAttributes<EAllowAnonymousAttribute>();
 
             //允许匿名方法，直接跳过验证
             if (requireControllerAllowAnonymous.Any() || requireActionAllowAnonymous.Any())
