@@ -102,7 +102,7 @@ public class EExceptionFilter : IExceptionFilter, ITransientDependency
         string authName = EAppSetting.Authorization_AuthName;
         // Header, token and body are read here on the request thread, before the work moves to
         // Task.Run.
-        string authToken = context.HttpContext.Request.Headers.ContainsKey(authName) ? context.HttpContext.Request.Headers[authName]!.ToString() : string.Empty;
+        string authToken = context.HttpContext.Request.Headers.ContainsKey(authName) ? context.HttpContext.Request.Headers[authName].ToString() : string.Empty;
         // Without a token header the plaintext stays empty.
         var authTokenDecrypt = !string.IsNullOrEmpty(authToken) ? JwtHelper.DecryptToken<ETokenInfo>(authToken) : string.Empty;
         var requestStr = MaskSensitive(ReadRequestBody(context.HttpContext));
@@ -179,13 +179,12 @@ public class EExceptionFilter : IExceptionFilter, ITransientDependency
     /// </summary>
     private static int GetStatusCode(ExceptionContext context)
     {
-        var statusCode = context.Exception switch
+        return context.Exception switch
         {
-            EAuthException _ => 401,
-            EBizException _ => 201,
-            _ => 500,
+            EAuthException _ => StatusCodes.Status401Unauthorized,
+            EBizException _ => StatusCodes.Status201Created,
+            _ => StatusCodes.Status500InternalServerError,
         };
-        return statusCode;
     }
 
     /// <summary>

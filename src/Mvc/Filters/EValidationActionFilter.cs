@@ -2,6 +2,7 @@ using BribeVik.Framework.Application.Contracts.Base;
 using BribeVik.Framework.Config;
 using BribeVik.Framework.Core.Uow;
 using BribeVik.Framework.Validation;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 
@@ -47,7 +48,7 @@ public class EValidationActionFilter : IAsyncActionFilter
     private static void ShortCircuit(ActionExecutingContext context, List<EValidationError> errors)
     {
         EUnitOfWorkFailureMarker.MarkFailed(context.HttpContext);
-        context.HttpContext.Response.StatusCode = 400;
+        context.HttpContext.Response.StatusCode = StatusCodes.Status400BadRequest;
         context.Result = new JsonResult(new EValidationResponseType
         {
             IsSuccess = false,
@@ -57,7 +58,7 @@ public class EValidationActionFilter : IAsyncActionFilter
         })
         {
             // Also set on the result, so the reply stays 400 when the JsonResult is written.
-            StatusCode = 400,
+            StatusCode = StatusCodes.Status400BadRequest,
         };
     }
 }

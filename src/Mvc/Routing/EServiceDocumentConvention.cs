@@ -100,8 +100,6 @@ public sealed class EServiceDocumentConvention : IApplicationModelConvention
         }
 
         // Unlike Head, this returns any first segment, known or not.
-        var head = template.Split('/')[0].Trim();
-
-        return head;
+        return template.Split('/')[0].Trim();
     }
 }
