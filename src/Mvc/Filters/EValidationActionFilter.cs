@@ -11,7 +11,7 @@ namespace BribeVik.Framework.Core.Mvc.Filters;
 /// <summary>
 /// MVC 入参校验过滤器：在 Action 执行前扫描入参中继承自 <see cref="EBaseRequestType"/> 的对象，
 /// 调用 <see cref="ERequestValidation.ValidateAsync"/> 走自动+手动规则；
-/// 任一字段校验失败则短路返回 400，避免业务机进入数据库（实施流程-API 统一入参校验后置文档 §6、§7）。
+/// 任一字段校验失败则短路返回 400，避免业务机进入数据库。
 ///
 /// 是否启用由 EAppSetting.Validation.Enable 控制。
 /// </summary>
@@ -44,7 +44,7 @@ public class EValidationActionFilter : IAsyncActionFilter
         await next();
     }
 
-    // 自定义响应写入口：返回 JSON 400 响应体并 MarkFailed（使 Tran 过滤器跳过 SaveChanges）。
+    // 自定义响应写入口：返回 JSON 400 响应体并 MarkFailed（使工作单元中间件跳过提交）。
     private static void ShortCircuit(ActionExecutingContext context, List<EValidationError> errors)
     {
         EUnitOfWorkFailureMarker.MarkFailed(context.HttpContext);
